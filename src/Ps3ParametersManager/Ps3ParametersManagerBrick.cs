@@ -1450,6 +1450,7 @@ namespace Ps3ParametersManager
                                 listParamsMnemoToUpdate = listSMnemo;
                             }
                             UpdateParameters(sender, listParamsMnemoToUpdate, gp);
+                            NotifyToFDTOnParameterChanged();
                         }
                         else
                         {
