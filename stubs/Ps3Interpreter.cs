@@ -129,12 +129,12 @@ namespace Ps3Interpreter
       private List<string> monitoredParameters = new List<string>();
       private bool consistency = true;
 
+      /// <summary>
+      /// The real library reports to the kernel; this replacement has nothing to report.
+      /// </summary>
       public Ps3Interpreter(IKernel kernel)
       {
-         Kernel = kernel;
       }
-
-      public IKernel Kernel { get; private set; }
 
       /// <summary>
       /// The description file the library was initialised with; null when it is not.
