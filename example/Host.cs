@@ -3,6 +3,7 @@ using ArchitectureLayer.Architecture;
 using DD.SysDev.Architecture;
 using ParametersManager.Architecture;
 using ParametersManager.Valorizations.Attributes;
+using ParametersManager.Valorizations.Parameters;
 using Ps3ParametersManager;
 using ScopeGUI;
 
@@ -91,7 +92,7 @@ namespace Example
       /// </summary>
       public IExtendedAttribute Ram(string mnemo, string attributeId)
       {
-         var parameter = Brick.GetModel("DeviceParameters").GetConfiguration("RAM")
+         IParameter parameter = Brick.GetModel("DeviceParameters").GetConfiguration("RAM")
             .GetParameter(mnemo);
          return parameter == null ? null : parameter.GetAttribute(attributeId);
       }

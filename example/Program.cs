@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using ParametersManager.Valorizations.Attributes;
 using ParametersManager.Valorizations.Parameters;
 
 namespace Example
@@ -53,7 +54,7 @@ namespace Example
          foreach (IParameter parameter in host.Brick.GetModel("DeviceParameters")
                      .GetConfiguration("RAM").GetParameters())
          {
-            var value = parameter.GetAttribute("Value");
+            IAttribute value = parameter.GetAttribute("Value");
             Console.WriteLine("{0,-6}{1,8}{2,10}  {3,-16}{4}", parameter.Id, value.AsString(),
                               parameter.GetAttribute("DisplayedValue").AsString(), value.Range,
                               value.GetProperty("ModifiedFS").AsString());
