@@ -32,14 +32,14 @@ namespace ParametersManager.Architecture
    {
       private readonly ParametersManagerBrick brick;
 
+      /// <summary>
+      /// The port answers for the brick's models; its owner is only named.
+      /// </summary>
       public ParametersManagerPort(ParametersManagerBrick parametersManagerBrick,
                                    IArchitectureElement portOwner)
       {
          brick = parametersManagerBrick;
-         Owner = portOwner;
       }
-
-      public IArchitectureElement Owner { get; private set; }
 
       public IModel GetModel(string modelId)
       {
