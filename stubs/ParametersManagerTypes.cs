@@ -239,12 +239,12 @@ namespace ParametersManager.Valorizations.Attributes
 
       public bool ChangeFrom(object sender, object newValue)
       {
-         return Change(sender, ToValue(newValue));
+         return Change(sender, newValue);
       }
 
       public bool ChangeFromString(object sender, string newValue)
       {
-         return Change(sender, ToValue(newValue));
+         return Change(sender, newValue);
       }
 
       public IAttribute GetProperty(string propertyName)
@@ -284,8 +284,22 @@ namespace ParametersManager.Valorizations.Attributes
          return Convert.ToString(someValue, CultureInfo.InvariantCulture);
       }
 
-      private bool Change(object sender, object newValue)
+      /// <summary>
+      /// Stores the given value; false, unchanged, when the attribute can't hold it or its range
+      /// refuses it.
+      /// </summary>
+      private bool Change(object sender, object givenValue)
       {
+         object newValue;
+         try
+         {
+            newValue = ToValue(givenValue);
+         }
+         catch (Exception e) when (e is FormatException || e is OverflowException ||
+                                   e is InvalidCastException)
+         {
+            return false;
+         }
          if (!Range.Allows(newValue, DisplayOf(newValue)))
          {
             return false;
@@ -354,7 +368,8 @@ namespace ParametersManager.Valorizations.Attributes
 namespace ParametersManager.Valorizations.Attributes.Enum
 {
    /// <summary>
-   /// An enumeration value: the code is stored, the label is shown and a label is read.
+   /// An enumeration value: the code is stored, the label is shown, and a label or a code is
+   /// read.
    /// </summary>
    public class UInt16EnumAttribute : BaseAttribute, IEnumerableAttribute
    {
@@ -370,19 +385,20 @@ namespace ParametersManager.Valorizations.Attributes.Enum
 
       protected override object ToValue(object newValue)
       {
-         string label = newValue as string;
-         if (label == null)
-         {
-            return base.ToValue(newValue);
-         }
          foreach (KeyValuePair<int, string> codeAndLabel in DataType.Labels)
          {
-            if (codeAndLabel.Value == label)
+            if (codeAndLabel.Value == newValue as string)
             {
                return (ushort)codeAndLabel.Key;
             }
          }
-         throw new FormatException("'" + label + "' is not a label of this enumeration");
+         ushort code = (ushort)base.ToValue(newValue);
+         if (!DataType.Labels.ContainsKey(code))
+         {
+            throw new FormatException("'" + newValue +
+                                      "' is not a label or a code of this enumeration");
+         }
+         return code;
       }
    }
 }

@@ -117,6 +117,7 @@ namespace Tests
          host.SystemDevice.ApplyTopology();
 
          Assert.True(host.Edit("HSP", "40.0"));
+         Assert.True(host.Edit("TCC", "1"));
 
          Assert.Equal(new[] { "400", "40.0", "400", "40.0" },
                       new[] { "Value", "DisplayedValue", "MaxValue", "DisplayedMaxValue" }
@@ -124,8 +125,9 @@ namespace Tests
          Assert.Equal("+[0;400]", host.Ram("LSP", "Value").Range.ToString());
          Assert.True(Property(host, "HSP", "Value", "ModifiedFS"));
          Assert.True(Property(host, "HSP", "DisplayedValue", "ModifiedSave"));
+         Assert.Equal("3C", Text(host, "TCC", "Value"));
          Assert.Equal("VALID_MODIFIED", host.DataSetState.AsString());
-         Assert.Equal(2, host.Kernel.ServicesManager.Notifications
+         Assert.Equal(3, host.Kernel.ServicesManager.Notifications
                             .Count(n => n == "OnParameterChanged <OnParameterChanged />"));
       }
 
@@ -136,6 +138,10 @@ namespace Tests
 
          Assert.False(host.Edit("HSP", "70.0"));
          Assert.Equal("500", Text(host, "HSP", "Value"));
+         Assert.False(host.Edit("TCC", "9C"));
+         Assert.Equal("2C", Text(host, "TCC", "Value"));
+         Assert.False(host.Edit("UNS", "-5"));
+         Assert.Equal("400", Text(host, "UNS", "Value"));
 
          host.Ram("CMD", "DisplayedValue").ChangeFromString(host, "stale");
          Assert.True(host.Edit("CMD", "300"));
