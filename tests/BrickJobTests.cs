@@ -5,6 +5,7 @@ using ArchitectureLayer.Architecture;
 using DD.FM.Architecture;
 using Example;
 using ParametersManager.Valorizations.Attributes;
+using ParametersManager.Valorizations.Configurations;
 using ParametersManager.Valorizations.Parameters;
 using Xunit;
 
@@ -237,6 +238,17 @@ namespace Tests
          host.Port.UpdateReadOnlyPropertyOfParameters();
          Assert.False(Property(host, "UNS", "Value", "ReadOnly"));
          Assert.False(Property(host, "HSP", "Value", "ReadOnly"));
+
+         var withoutForcedLocal = new Host();
+         ((Configuration)withoutForcedLocal.ExtraDataPM.GetModel("Environment")
+            .GetConfiguration("DeviceStates")).Parameters.Remove("LocalModeForced");
+         withoutForcedLocal.Configure(Host.ReadXml(Host.ConfigurationFile));
+         withoutForcedLocal.LoadDeviceModel(null);
+         Environment(withoutForcedLocal, "CFG#ApplicativeStates|PRM#ConnexionStatus|ATB#value")
+            .ChangeFromString(withoutForcedLocal, "ONLINE");
+         Environment(withoutForcedLocal, "CFG#DeviceStates|PRM#MotorRunning|ATB#value")
+            .ChangeFrom(withoutForcedLocal, true);
+         Assert.True(Property(withoutForcedLocal, "UNS", "Value", "ReadOnly"));
       }
 
       [Fact]

@@ -1742,7 +1742,9 @@ namespace Ps3ParametersManager
                         //1. For gating off condition
                         motorRunning = motorRunStatusAttribute.AsBoolean();
                         currentInj = currentInjectionStatusAttribute.AsBoolean();
-                        forcedLocal = forcedLocalAttribute.AsBoolean();
+                        // The forced-local attribute is optional; a device without it is never
+                        // forced local.
+                        forcedLocal = (forcedLocalAttribute != null) && forcedLocalAttribute.AsBoolean();
                         if ((gatingOffActivated != 
                             ((!motorRunning && !currentInj) ? false : isConnected)))
                         {
