@@ -1469,8 +1469,10 @@ namespace Ps3ParametersManager
                     gpAccessInProgressNotifNotAllowed = false;
                 }
                 //this will change the dataset state from NO_DATASET_MODIFIED to VALID_MODIFIED
-                //on any ps3 parameter value change if its topology status is valid
-                if (sytemDevice.IsTopologyInitialized && 
+                //on any ps3 parameter value change if its topology status is valid, except the
+                //changes made while models load or pretreatments run
+                if (!bModelIsLoading && !isInPretreatmentsMode &&
+                    sytemDevice.IsTopologyInitialized && 
                     this.dataSetState.AsString() != VALID_MODIFIED)
                 {
                     this.dataSetState.ChangeFromString(this, VALID_MODIFIED);
