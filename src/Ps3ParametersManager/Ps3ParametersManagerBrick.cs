@@ -343,7 +343,9 @@ namespace Ps3ParametersManager
                     GetElement<DeviceBrick>("ATV12#SystemDeviceModule#"+
                         "SystemDeviceModule.DD.SystemDevice");
 
-                // Subscribed inside the once-only block so the topology handler is attached once.
+                // Unsubscribing first keeps the handlers below attached once even though this
+                // block runs again on a retry.
+                sytemDevice.TopologyApplied -= OnTopologyApplied;
                 sytemDevice.TopologyApplied += OnTopologyApplied;
                 systDevicePMBrick =
                     base.Kernel.ElementsProvider.GetElement<ParametersManagerBrick>(
@@ -411,13 +413,16 @@ namespace Ps3ParametersManager
 
                     // motorRunStatusAttribute and currentInjectionStatusAttribute are assumed
                     // present; only the forced-local attribute is optional.
+                    motorRunStatusAttribute.ValueChanged -= statusAttribute_ValueChanged;
                     motorRunStatusAttribute.ValueChanged
                         += new IAttributeValueChangedHandler(statusAttribute_ValueChanged);
                     if (forcedLocalAttribute != null)
                     {
+                        forcedLocalAttribute.ValueChanged -= statusAttribute_ValueChanged;
                         forcedLocalAttribute.ValueChanged
                             += new IAttributeValueChangedHandler(statusAttribute_ValueChanged);
                     }
+                    currentInjectionStatusAttribute.ValueChanged -= statusAttribute_ValueChanged;
                     currentInjectionStatusAttribute.ValueChanged
                         +=new IAttributeValueChangedHandler(statusAttribute_ValueChanged);
 
