@@ -2401,12 +2401,12 @@ namespace Ps3ParametersManager
                 {
                     double newValue = 0;
                     // RTP1 is divided by 100 before display. Example: an interpreter text of "250"
-                    // becomes "2.5". TryParse and ToString use the current culture here, unlike
-                    // elsewhere.
-                    if (sMnemo == "RTP1" && double.TryParse(calculatedValue, out newValue))
+                    // becomes "2.5". TryParse and ToString use the invariant culture, as elsewhere.
+                    if (sMnemo == "RTP1" && double.TryParse(calculatedValue, NumberStyles.Number,
+                                                            CultureInfo.InvariantCulture, out newValue))
                     {
                         //So databases are synchronized (for usefs too)
-                        calculatedValue = (newValue / 100.0).ToString();
+                        calculatedValue = (newValue / 100.0).ToString(CultureInfo.InvariantCulture);
                     }
                     attDispValue.ChangeFromString(sender, calculatedValue);
                 }
