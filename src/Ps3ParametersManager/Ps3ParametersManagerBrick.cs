@@ -340,8 +340,7 @@ namespace Ps3ParametersManager
             if (bMembersInitialized == false)
             {
                 sytemDevice = (ISystemDevice)base.Kernel.ElementsProvider.
-                    GetElement<DeviceBrick>("ATV12#SystemDeviceModule#"+
-                        "SystemDeviceModule.DD.SystemDevice");
+                    GetElement<DeviceBrick>(SYSTEM_BRICK_PATH);
 
                 // Unsubscribing first keeps the handlers below attached once even though this
                 // block runs again on a retry.
@@ -461,8 +460,7 @@ namespace Ps3ParametersManager
         public void SetDefaultChanelParameters()
         {
             IDeviceBrick nano3djDeviceBrick =
-                base.Kernel.ElementsProvider.GetElement<DeviceBrick>("ATV12#SystemDeviceModule#"+
-                        "SystemDeviceModule.DD.SystemDevice");
+                base.Kernel.ElementsProvider.GetElement<DeviceBrick>(SYSTEM_BRICK_PATH);
 
             string instancepath = string.Empty;
             if (nano3djDeviceBrick != null)
@@ -2116,7 +2114,7 @@ namespace Ps3ParametersManager
             IParameter parameter,
             Ps3Interpreter.IPs3Interpreter ps3Interpreter)
         {
-            IExtendedAttribute att = parameter.GetAttribute("FactoryValue");
+            IExtendedAttribute att = parameter.GetAttribute(_ATTRIBUTE_FACTORYVALUE);
             if (att != null)
             {
                 //factory value management
