@@ -1019,65 +1019,61 @@ namespace Ps3ParametersManager
                         }
                     }
                 }
+                // Persistence setup and disabling consistency run only if every required
+                // interpreter initialized.
+                if (initialisation)
                 {
+                    IAttribute persistVisibility = null;
+                    if (pamPort != null)
                     {
-                        // Persistence setup and disabling consistency run only if every required
-                        // interpreter initialized.
-                        if (initialisation)
+                        persistVisibility =
+                            pamPort.GetAttribute("MDL#Environment"
+                                               + "|CFG#States"
+                                               + "|CFG#ApplicativeStates"
+                                               + "|ATB#ShowPersistCheckbox");
+                    }
+                    if (persistVisibility != null)
+                    {
+                        // The persist checkbox is shown only in standard mode; in standard
+                        // mode error parameters are also forced to non-persisted.
+                        if (IsStandardMode())
                         {
-                            IAttribute persistVisibility = null;
-                            if (pamPort != null)
-                            {
-                                persistVisibility =
-                                    pamPort.GetAttribute("MDL#Environment"
-                                                       + "|CFG#States"
-                                                       + "|CFG#ApplicativeStates"
-                                                       + "|ATB#ShowPersistCheckbox");
-                            }
-                            if (persistVisibility != null)
-                            {
-                                // The persist checkbox is shown only in standard mode; in standard
-                                // mode error parameters are also forced to non-persisted.
-                                if (IsStandardMode())
-                                {
-                                    persistVisibility.ChangeFrom(this,true);
-                                }
-                                else
-                                {
-                                    persistVisibility.ChangeFrom(this, false);
-                                }
-                            }
-                            persistAttribute =
-                              base.Kernel.ElementsProvider
-                              .GetElement<ParametersManagerBrick>(systemExtraDataPMFullId)
-                              .parameterManagerPort.GetAttribute(
-                                   "MDL#ExtraDataPM" +
-                                   "|CFG#ErrorStaus|ATB#Persist");
-                            if (persistAttribute != null)
-                            {
-                                // Unsubscribing first keeps the handler attached once even though
-                                // pretreatments run on every model load.
-                                persistAttribute.ValueChanged -=
-                                    persistAttribute_ValueChanged;
-                                persistAttribute.ValueChanged +=
-                                    persistAttribute_ValueChanged;
-                                // The persist state read here is restored by LoadingData once data
-                                // has been loaded, so a load cannot leave it changed.
-                                errorPersistenceStatusDuringPreatments =
-                                    persistAttribute.AsBoolean();
-                                if (IsStandardMode())
-                                {
-                                    persistAttribute.ChangeFrom(this, false);
-                                    UpdateErrorParametersPersistance(false);
-                                }
-                            }
-
-                            // Consistency stays disabled after loading; it is re-enabled when the
-                            // topology is applied (OnTopologyApplied), which also flushes the
-                            // interpreter's pending modifications to the attributes.
-                            DisableConsistency();
+                            persistVisibility.ChangeFrom(this,true);
+                        }
+                        else
+                        {
+                            persistVisibility.ChangeFrom(this, false);
                         }
                     }
+                    persistAttribute =
+                      base.Kernel.ElementsProvider
+                      .GetElement<ParametersManagerBrick>(systemExtraDataPMFullId)
+                      .parameterManagerPort.GetAttribute(
+                           "MDL#ExtraDataPM" +
+                           "|CFG#ErrorStaus|ATB#Persist");
+                    if (persistAttribute != null)
+                    {
+                        // Unsubscribing first keeps the handler attached once even though
+                        // pretreatments run on every model load.
+                        persistAttribute.ValueChanged -=
+                            persistAttribute_ValueChanged;
+                        persistAttribute.ValueChanged +=
+                            persistAttribute_ValueChanged;
+                        // The persist state read here is restored by LoadingData once data
+                        // has been loaded, so a load cannot leave it changed.
+                        errorPersistenceStatusDuringPreatments =
+                            persistAttribute.AsBoolean();
+                        if (IsStandardMode())
+                        {
+                            persistAttribute.ChangeFrom(this, false);
+                            UpdateErrorParametersPersistance(false);
+                        }
+                    }
+
+                    // Consistency stays disabled after loading; it is re-enabled when the
+                    // topology is applied (OnTopologyApplied), which also flushes the
+                    // interpreter's pending modifications to the attributes.
+                    DisableConsistency();
                 }
             }
             isInPretreatmentsMode = false;
@@ -1246,13 +1242,11 @@ namespace Ps3ParametersManager
             List<string> list;
             lock (lockObj)
             {
-                {
-                    GP.ps3Interpreter.ResetToFactorySettings();
-                    // Every registered mnemo appears twice among the dictionary values (for Value
-                    // and DisplayedValue), so each parameter is updated twice.
-                    list = new List<string>(GP.dicoParamMnemoByAttValue.Values);
-                    UpdateParameters(this, list, GP);
-                }
+                GP.ps3Interpreter.ResetToFactorySettings();
+                // Every registered mnemo appears twice among the dictionary values (for Value
+                // and DisplayedValue), so each parameter is updated twice.
+                list = new List<string>(GP.dicoParamMnemoByAttValue.Values);
+                UpdateParameters(this, list, GP);
             }
         }
 
