@@ -620,9 +620,7 @@ namespace Ps3ParametersManager
             }
 
             //call base class function to save model
-            string modelDataBuffer = base.SaveModelDatas(modelId);
-
-            return modelDataBuffer;
+            return base.SaveModelDatas(modelId);
         }
 
         /// <summary>
@@ -1424,7 +1422,7 @@ namespace Ps3ParametersManager
                         Ps3Interpreter.IPs3Interpreter ps3Interpreter = gp.ps3Interpreter;
                         string sMnemo = gp.dicoParamMnemoByAttValue[attribute];
                         int value = GetParameterValue(sMnemo, attribute, ps3Interpreter);
-                        if (ps3Interpreter.SetParameterCurrentValue(sMnemo, Convert.ToInt32(value)))
+                        if (ps3Interpreter.SetParameterCurrentValue(sMnemo, value))
                         {
                             UpdateParameterValueProperty(gp.dicoParamByMnemo[sMnemo]);
 
@@ -1442,9 +1440,7 @@ namespace Ps3ParametersManager
                             else
                             {
                                 //else we only update the modified parameter
-                                List<string> listSMnemo = new List<string>();
-                                listSMnemo.Add(sMnemo);
-                                listParamsMnemoToUpdate = listSMnemo;
+                                listParamsMnemoToUpdate = new List<string>() { sMnemo };
                             }
                             UpdateParameters(sender, listParamsMnemoToUpdate, gp);
                             NotifyToFDTOnParameterChanged();
@@ -1688,7 +1684,7 @@ namespace Ps3ParametersManager
         /// </summary>
         public virtual void UpdateReadOnlyPropertyOfParameters()
         {
-            DD.SysDev.Architecture.IDeviceBrick systemBrick;
+            IDeviceBrick systemBrick;
             IAttribute connectionStatus;
             IParameter parameter;
             IConfiguration applicativeStatesConfig;
@@ -1700,7 +1696,7 @@ namespace Ps3ParametersManager
             systemBrick = base.Kernel.ElementsProvider.GetElement<DeviceBrick>(SYSTEM_BRICK_PATH);
             if (systemBrick != null)
             {
-                ParametersManager.Architecture.IParametersManagerPort extraDataPMPort =
+                IParametersManagerPort extraDataPMPort =
                     systemBrick.ExtraDataParametersManager;
                 if (extraDataPMPort != null)
                 {
@@ -1713,7 +1709,7 @@ namespace Ps3ParametersManager
                             // for the duration of the read-only update, and both are cleared at
                             // the end of this block.
                             currentOperationLabelAttribute.ChangeFrom(
-                                this, Ps3ParametersManager.Properties.Resources.UPDATE_GATTINGOFF);
+                                this, Properties.Resources.UPDATE_GATTINGOFF);
                         }
                         if (rollingAttrib != null)
                         {
@@ -1763,7 +1759,7 @@ namespace Ps3ParametersManager
                                 string sMutableStatus;
                                 foreach (IParameter param in ramCfgParameters)
                                 {
-                                    sMutableStatus = (param.GetAttribute(_ATTRIBUTE_MUTABLE)).AsString();
+                                    sMutableStatus = param.GetAttribute(_ATTRIBUTE_MUTABLE).AsString();
                                     // While forced local is active, gating off does not touch
                                     // parameters, because forced local already controls their
                                     // read-only state.
@@ -1838,7 +1834,7 @@ namespace Ps3ParametersManager
         public virtual void UpdateGatingOnStatus(IParameter param)
         {
             // Only "GatingOff" parameters react; they follow the current gating-off state.
-            string MutableStatus = (param.GetAttribute(_ATTRIBUTE_MUTABLE)).AsString();
+            string MutableStatus = param.GetAttribute(_ATTRIBUTE_MUTABLE).AsString();
             if (!string.IsNullOrEmpty(MutableStatus))
             {
                 switch (MutableStatus)
@@ -2197,7 +2193,7 @@ namespace Ps3ParametersManager
                 string strMax = max.ToString();
 
                 //string with min
-                string strMin = (ps3Interpreter.GetNumericalParameterMinValue(sMnemo)).ToString();
+                string strMin = ps3Interpreter.GetNumericalParameterMinValue(sMnemo).ToString();
 
                 //string with whole range
                 StringBuilder strRange = new StringBuilder();
@@ -2579,8 +2575,7 @@ namespace Ps3ParametersManager
                     {
                         if (keyValue.Value == displayedVale)
                         {
-                            numericValue = keyValue.Key;
-                            return (numericValue);
+                            return keyValue.Key;
                         }
                     }
                 }
@@ -2592,6 +2587,6 @@ namespace Ps3ParametersManager
         /// Index 0 is Conf0, 1 is Conf1 and 2 is RAM; code elsewhere indexes this array by
         /// position.
         /// </summary>
-        private static readonly string[] _DEVICE_CONFIG = new string[3] { "Conf0", "Conf1", "RAM" };
+        private static readonly string[] _DEVICE_CONFIG = new string[] { "Conf0", "Conf1", "RAM" };
     }
 }
