@@ -174,7 +174,7 @@ namespace Ps3ParametersManager
             };
 
         //list of enumtype attributes whose displayed value is numeric
-        private readonly List<string> isEnumTypeWithNumericDisplay = new List<string>()
+        private readonly List<string> enumMnemosWithNumericDisplay = new List<string>()
             {
                 "TBR",
                 "TFO",
@@ -192,7 +192,7 @@ namespace Ps3ParametersManager
 
         //section:systemdevicebrick topology constants------------------------------------------------
         private ParametersManagerBrick systDevicePMBrick;
-        private IParametersManagerPort pamPort;
+        private IParametersManagerPort systemExtraDataPMPort;
         private IAttribute cgtyAttribute;
         private List<string> monitoredParameters = new List<string>();
         private IList<IParameter> mutableParameters = new List<IParameter>();
@@ -359,15 +359,15 @@ namespace Ps3ParametersManager
                         ((IDeviceBrick)sytemDevice).ParametersManager;
                     //whether system is in standard mode or in expert mode
                     IModel topologyModel = systDevicePMPort.GetModel("Topology");
-                    IAttribute currentStandardMode = topologyModel.
+                    IAttribute newStandardMode = topologyModel.
                         GetConfiguration("System_New").
                         GetSubConfiguration("Drive_New").
                         GetParameter("Drive_Identification").GetAttribute("Drive_IsStandardMode");
-                    if (currentStandardMode != null)
+                    if (newStandardMode != null)
                     {
                         // Case-insensitive match; a missing attribute leaves isStandardMode at its
                         // previous value.
-                        if (currentStandardMode.AsString().Equals(
+                        if (newStandardMode.AsString().Equals(
                                 "YES",
                                 StringComparison.OrdinalIgnoreCase))
                         {
@@ -459,21 +459,22 @@ namespace Ps3ParametersManager
         /// </summary>
         public void SetDefaultChanelParameters()
         {
-            IDeviceBrick nano3djDeviceBrick =
+            IDeviceBrick systemDeviceBrick =
                 base.Kernel.ElementsProvider.GetElement<DeviceBrick>(SYSTEM_BRICK_PATH);
 
             string instancepath = string.Empty;
-            if (nano3djDeviceBrick != null)
+            if (systemDeviceBrick != null)
             {
                 instancepath = "DEV#Drive";
                 IParametersManagerPort extraDataPMPort =
-                    nano3djDeviceBrick.ExtraDataParametersManager;
+                    systemDeviceBrick.ExtraDataParametersManager;
                 if (extraDataPMPort != null)
                 {
-                    IModel deviceMdoel = extraDataPMPort.GetModel("ExtraDataPM");
-                    if (deviceMdoel != null)
+                    IModel extraDataModel = extraDataPMPort.GetModel("ExtraDataPM");
+                    if (extraDataModel != null)
                     {
-                        IConfiguration slowChannelCfg = deviceMdoel.GetConfiguration("SlowChannels");
+                        IConfiguration slowChannelCfg =
+                            extraDataModel.GetConfiguration("SlowChannels");
                         if (slowChannelCfg != null)
                         {
                             // Assumes at least four slow-channel parameters; fewer makes the
@@ -740,7 +741,7 @@ namespace Ps3ParametersManager
         private bool InstanciateConfigurationGp(IConfiguration configuration,
             List<string> monitoredParameters)
         {
-            bool flag = true;
+            bool initialized = true;
             IExtendedAttribute confNeedGpInstance =
                 configuration.GetAttribute(_ATTRIBUTE_CONFNEEDGPINSTANCE);
             // Only configurations whose NeedGpInstance attribute is exactly "True" get an
@@ -774,11 +775,11 @@ namespace Ps3ParametersManager
                     out C1CTValue,out ProductNameValue);
 
                 //instanciate, define param, then initialize ps3pm
-                flag = gp.ps3Interpreter.InitializePam(ps3PamDllPath, ncvValue, vcalValue,
+                initialized = gp.ps3Interpreter.InitializePam(ps3PamDllPath, ncvValue, vcalValue,
                 SPNValue, SFE1Value, SFE2Value, SFE3Value,
                 SFE4Value,PWVUValue,C1CTValue,ProductNameValue);
 
-                if (flag)
+                if (initialized)
                 {
                     //initialize_Dictionarys
                     gp.dicoParamMnemoByAttValue = new Dictionary<IAttribute, string>();
@@ -803,7 +804,7 @@ namespace Ps3ParametersManager
                     throw new InvalidDataException("Invalid Library");
                 }
             }
-            return flag;
+            return initialized;
         }
         /// <summary>
         /// Disable Consistency before reading params from systemdevicebrick
@@ -811,7 +812,7 @@ namespace Ps3ParametersManager
         /// </summary>
         public bool DisableConsistency()
         {
-            bool flag = true;
+            bool disabled = true;
 
             foreach (struct_GP gp in dicoGpByConfId.Values)
             {
@@ -820,7 +821,7 @@ namespace Ps3ParametersManager
                 // accepted even when outside the current range.
                 lock (lockObj)
                 {
-                    flag &= gp.ps3Interpreter.DisableConsistency();
+                    disabled &= gp.ps3Interpreter.DisableConsistency();
                 }
                 foreach (KeyValuePair<string, IParameter> pair in gp.dicoParamByMnemo)
                 {
@@ -833,7 +834,7 @@ namespace Ps3ParametersManager
                 }
             }
 
-            return flag;
+            return disabled;
         }
 
         /// <summary>
@@ -842,21 +843,22 @@ namespace Ps3ParametersManager
         /// </summary>
         public bool EnableConsistency()
         {
-            bool flag = true;
+            bool enabled = true;
 
 
             foreach (struct_GP gp in dicoGpByConfId.Values)
             {
                 lock (lockObj)
                 {
-                    flag &= gp.ps3Interpreter.EnableConsistency();
+                    enabled &= gp.ps3Interpreter.EnableConsistency();
                     // Pending modifications are pushed to attributes only while every interpreter
                     // so far has enabled successfully; after one failure, later ones are enabled
                     // but not flushed.
-                    if (flag)
+                    if (enabled)
                     {
-                        List<string> list = gp.ps3Interpreter.GetParametersThatHaveBeenModified();
-                        UpdateParameters(this, list, gp);
+                        List<string> modifiedMnemos =
+                            gp.ps3Interpreter.GetParametersThatHaveBeenModified();
+                        UpdateParameters(this, modifiedMnemos, gp);
                     }
                 }
                 foreach (KeyValuePair<string, IParameter> pair in gp.dicoParamByMnemo)
@@ -872,7 +874,7 @@ namespace Ps3ParametersManager
                 }
             }
 
-            return flag;
+            return enabled;
         }
 
         /// <summary>
@@ -890,9 +892,9 @@ namespace Ps3ParametersManager
             nano3DeviceBrick = kernel.ElementsProvider.GetElement<DeviceBrick>(Nano3DeviceBrickId);
             // The extra-data port is resolved only once; sytemDevice must already be set by
             // InitializeMembers or this cast throws.
-            if (pamPort == null)
+            if (systemExtraDataPMPort == null)
             {
-                pamPort = ((IDeviceBrick)sytemDevice).ExtraDataParametersManager;
+                systemExtraDataPMPort = ((IDeviceBrick)sytemDevice).ExtraDataParametersManager;
             }
             IModel deviceMdl = GetModel( _DEVICEPM_MODEL_ID);
             RamConfiguration = deviceMdl.GetConfiguration("RAM");
@@ -1022,10 +1024,10 @@ namespace Ps3ParametersManager
                 if (initialisation)
                 {
                     IAttribute persistVisibility = null;
-                    if (pamPort != null)
+                    if (systemExtraDataPMPort != null)
                     {
                         persistVisibility =
-                            pamPort.GetAttribute("MDL#Environment"
+                            systemExtraDataPMPort.GetAttribute("MDL#Environment"
                                                + "|CFG#States"
                                                + "|CFG#ApplicativeStates"
                                                + "|ATB#ShowPersistCheckbox");
@@ -1237,14 +1239,14 @@ namespace Ps3ParametersManager
         /// <param name="GP"></param>
         public virtual void ResetToFactorySettings(struct_GP GP)
         {
-            List<string> list;
+            List<string> registeredMnemos;
             lock (lockObj)
             {
                 GP.ps3Interpreter.ResetToFactorySettings();
                 // Every registered mnemo appears twice among the dictionary values (for Value
                 // and DisplayedValue), so each parameter is updated twice.
-                list = new List<string>(GP.dicoParamMnemoByAttValue.Values);
-                UpdateParameters(this, list, GP);
+                registeredMnemos = new List<string>(GP.dicoParamMnemoByAttValue.Values);
+                UpdateParameters(this, registeredMnemos, GP);
             }
         }
 
@@ -1370,9 +1372,9 @@ namespace Ps3ParametersManager
         private bool IsNumeric(string valueToTest , string sMnemo)
         {
             bool boolResult = false;
-            // Mnemos in isEnumTypeWithNumericDisplay always report non-numeric, so the caller
+            // Mnemos in enumMnemosWithNumericDisplay always report non-numeric, so the caller
             // takes the attribute's own displayed text instead of the interpreter's value.
-            if (!isEnumTypeWithNumericDisplay.Contains(sMnemo))
+            if (!enumMnemosWithNumericDisplay.Contains(sMnemo))
             {
                 double dNB;
                 boolResult = (double.TryParse(valueToTest,
@@ -2374,14 +2376,14 @@ namespace Ps3ParametersManager
                     }
                     else if (sMnemo == "USB")
                     {
-                        string cosTraceValue = attValue.AsDisplayedValue();
-                        if (IsNumeric(cosTraceValue,sMnemo))
+                        string usbDisplayedValue = attValue.AsDisplayedValue();
+                        if (IsNumeric(usbDisplayedValue,sMnemo))
                         {
                             attDispValue.ChangeFromString(sender, calculatedValue);
                         }
                         else
                         {
-                            attDispValue.ChangeFromString(sender, cosTraceValue);
+                            attDispValue.ChangeFromString(sender, usbDisplayedValue);
                         }
                     }
                 }
